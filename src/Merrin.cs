@@ -40,6 +40,7 @@ namespace Merrin
                     // Registers the bundle under the "@Merrin" prefix so that resource paths
                     // beginning with it are resolved from this bundle.
                     Provider = new AssetBundleResourcesProvider("@Merrin", MainAssetBundle);
+                    ResourcesAPI.AddProvider(Provider);
                 }
             }
             // The skin is added only after the original SurvivorCatalog.Init runs, because

@@ -1,6 +1,7 @@
 // Stand-in for R2API, the game's modding library: the submodules the plugin asks for, skin
 // creation, the bundle resource provider and static field access by name.
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using RoR2;
 using UnityEngine;
@@ -11,7 +12,13 @@ namespace R2API
 
     public static class SurvivorAPI { }
 
-    public static class ResourcesAPI { }
+    public static class ResourcesAPI
+    {
+        // Resources.Load answers "@Prefix:name" from the provider registered under that prefix.
+        internal static readonly Dictionary<string, AssetBundleResourcesProvider> providers = new Dictionary<string, AssetBundleResourcesProvider>();
+
+        public static void AddProvider(AssetBundleResourcesProvider provider) => providers[provider.modPrefix] = provider;
+    }
 
     public static class LoadoutAPI
     {
@@ -46,7 +53,10 @@ namespace R2API
 
     public class AssetBundleResourcesProvider
     {
-        public AssetBundleResourcesProvider(string modPrefix, AssetBundle bundle) { }
+        internal readonly string modPrefix;
+        internal readonly AssetBundle bundle;
+
+        public AssetBundleResourcesProvider(string modPrefix, AssetBundle bundle) => (this.modPrefix, this.bundle) = (modPrefix, bundle);
     }
 }
 

@@ -120,7 +120,13 @@ namespace UnityEngine
         // Filled by the game.
         internal static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
 
-        public static T Load<T>(string path) where T : Object => assets.TryGetValue(path, out Object asset) ? asset as T : null;
+        public static T Load<T>(string path) where T : Object
+        {
+            string[] parts = path.Split(new[] { ':' }, 2);
+            if (parts.Length == 2 && R2API.ResourcesAPI.providers.TryGetValue(parts[0], out R2API.AssetBundleResourcesProvider provider))
+                return provider.bundle.LoadAsset<T>(parts[1]);
+            return assets.TryGetValue(path, out Object asset) ? asset as T : null;
+        }
     }
 }
 

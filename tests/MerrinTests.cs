@@ -63,6 +63,16 @@ public class MerrinTests
         Assert.Same(skins, Reflection.GetFieldValue<SkinDef[][]>(typeof(BodyCatalog), "skins")[BodyCatalog.FindBodyIndex(body)]);
     }
 
+    [Fact]
+    public void StartRegistersTheBundleUnderMerrinOnce()
+    {
+        new GameObject("Merrin").AddComponent<Merrin.Merrin>();
+        AssetBundle bundle = Merrin.Merrin.MainAssetBundle;
+        new GameObject("Merrin").AddComponent<Merrin.Merrin>();
+        Assert.Same(bundle, Merrin.Merrin.MainAssetBundle);
+        Assert.Same(bundle.LoadAsset<Material>("Red"), Resources.Load<Material>("@Merrin:Red"));
+    }
+
     [Theory]
     [InlineData("Black", "Black")]
     [InlineData("White", "White")]

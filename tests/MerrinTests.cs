@@ -12,9 +12,11 @@ public class MerrinTests
 
     public MerrinTests() => Directory.CreateDirectory("BepInEx/config");
 
+    private static void Start() => new GameObject("Merrin").AddComponent<Merrin.Merrin>();
+
     private static SkinDef[] StartAndInit()
     {
-        new GameObject("Merrin").AddComponent<Merrin.Merrin>();
+        Start();
         SurvivorCatalog.Init();
         return SurvivorCatalog.GetSurvivorDef(SurvivorIndex.Mage).bodyPrefab.GetComponentInChildren<ModelSkinController>().skins;
     }
@@ -23,7 +25,7 @@ public class MerrinTests
     public void StartWritesTheSettingWithWhite()
     {
         File.Delete(ConfigPath);
-        new GameObject("Merrin").AddComponent<Merrin.Merrin>();
+        Start();
         string config = File.ReadAllText(ConfigPath);
         Assert.Contains("[Merrin Hair Color]", config);
         Assert.Contains("Colors: Black, White, Red, Blonde, Redhead, Cyan, Blue, Brunette, Green, Pink, Purple, Fuscia.", config);
@@ -50,13 +52,13 @@ public class MerrinTests
         Assert.Equal(new[] { rends[7], rends[6] }, System.Array.ConvertAll(skin.meshReplacements, m => m.renderer));
         Assert.Equal(new[] { "MerrinMesh", "HairMesh" }, System.Array.ConvertAll(skin.meshReplacements, m => m.mesh.name));
 
-        AssetBundle bundle = Merrin.Merrin.MainAssetBundle;
+        Material merrinMat = Merrin.Merrin.MainAssetBundle.LoadAsset<Material>("MerrinMat");
         Material commando = Resources.Load<GameObject>("Prefabs/CharacterBodies/CommandoBody").GetComponentInChildren<CharacterModel>().baseRendererInfos[0].defaultMaterial;
         Material material = skin.rendererInfos[0].defaultMaterial;
         Assert.NotSame(commando, material);
-        Assert.Same(bundle.LoadAsset<Material>("MerrinMat").GetTexture("_MainTex"), material.GetTexture("_MainTex"));
-        Assert.Same(bundle.LoadAsset<Material>("MerrinMat").GetTexture("_EmissionMap"), material.GetTexture("_EmTex"));
-        Assert.Same(bundle.LoadAsset<Material>("MerrinMat").GetTexture("_BumpMap"), material.GetTexture("_NormalTex"));
+        Assert.Same(merrinMat.GetTexture("_MainTex"), material.GetTexture("_MainTex"));
+        Assert.Same(merrinMat.GetTexture("_EmissionMap"), material.GetTexture("_EmTex"));
+        Assert.Same(merrinMat.GetTexture("_BumpMap"), material.GetTexture("_NormalTex"));
         Assert.Equal("CommandoBodyTexture", commando.GetTexture("_MainTex").name);
         Assert.Null(commando.GetTexture("_EmTex"));
 
@@ -66,9 +68,9 @@ public class MerrinTests
     [Fact]
     public void StartRegistersTheBundleUnderMerrinOnce()
     {
-        new GameObject("Merrin").AddComponent<Merrin.Merrin>();
+        Start();
         AssetBundle bundle = Merrin.Merrin.MainAssetBundle;
-        new GameObject("Merrin").AddComponent<Merrin.Merrin>();
+        Start();
         Assert.Same(bundle, Merrin.Merrin.MainAssetBundle);
         Assert.Same(bundle.LoadAsset<Material>("Red"), Resources.Load<Material>("@Merrin:Red"));
     }

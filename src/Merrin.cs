@@ -186,69 +186,69 @@ namespace Merrin
             // The hair renderer entry sits at index 1 of RendererInfos. The copy is edited and
             // only swapped in when the setting matches a known colour.
             CharacterModel.RendererInfo[] rendInfos = skinDefInfo.RendererInfos;
-            CharacterModel.RendererInfo[] mewRendInfos = new CharacterModel.RendererInfo[rendInfos.Length];
-            rendInfos.CopyTo(mewRendInfos, 0);
+            CharacterModel.RendererInfo[] newRendInfos = new CharacterModel.RendererInfo[rendInfos.Length];
+            rendInfos.CopyTo(newRendInfos, 0);
             // Comparison is exact and case-sensitive. A value that matches none of the names (for
             // example "white" or "Fuchsia") leaves the hair on the "White" material set below.
             if (HairColor.Value == "Black")
             {
-                mewRendInfos[1].defaultMaterial = Black;
-                skinDefInfo.RendererInfos = mewRendInfos;
+                newRendInfos[1].defaultMaterial = Black;
+                skinDefInfo.RendererInfos = newRendInfos;
             }
             if (HairColor.Value == "White")
             {
-                mewRendInfos[1].defaultMaterial = White;
-                skinDefInfo.RendererInfos = mewRendInfos;
+                newRendInfos[1].defaultMaterial = White;
+                skinDefInfo.RendererInfos = newRendInfos;
             }
             if (HairColor.Value == "Red")
             {
-                mewRendInfos[1].defaultMaterial = Red;
-                skinDefInfo.RendererInfos = mewRendInfos;
+                newRendInfos[1].defaultMaterial = Red;
+                skinDefInfo.RendererInfos = newRendInfos;
             }
             if (HairColor.Value == "Pink")
             {
-                mewRendInfos[1].defaultMaterial = Pink;
-                skinDefInfo.RendererInfos = mewRendInfos;
+                newRendInfos[1].defaultMaterial = Pink;
+                skinDefInfo.RendererInfos = newRendInfos;
             }
             if (HairColor.Value == "Green")
             {
-                mewRendInfos[1].defaultMaterial = Green;
-                skinDefInfo.RendererInfos = mewRendInfos;
+                newRendInfos[1].defaultMaterial = Green;
+                skinDefInfo.RendererInfos = newRendInfos;
             }
             if (HairColor.Value == "Blonde")
             {
-                mewRendInfos[1].defaultMaterial = Blonde;
-                skinDefInfo.RendererInfos = mewRendInfos;
+                newRendInfos[1].defaultMaterial = Blonde;
+                skinDefInfo.RendererInfos = newRendInfos;
             }
             if (HairColor.Value == "Purple")
             {
-                mewRendInfos[1].defaultMaterial = Purple;
-                skinDefInfo.RendererInfos = mewRendInfos;
+                newRendInfos[1].defaultMaterial = Purple;
+                skinDefInfo.RendererInfos = newRendInfos;
             }
             if (HairColor.Value == "Blue")
             {
-                mewRendInfos[1].defaultMaterial = Blue;
-                skinDefInfo.RendererInfos = mewRendInfos;
+                newRendInfos[1].defaultMaterial = Blue;
+                skinDefInfo.RendererInfos = newRendInfos;
             }
             if (HairColor.Value == "Cyan")
             {
-                mewRendInfos[1].defaultMaterial = Cyan;
-                skinDefInfo.RendererInfos = mewRendInfos;
+                newRendInfos[1].defaultMaterial = Cyan;
+                skinDefInfo.RendererInfos = newRendInfos;
             }
             if (HairColor.Value == "Brunette")
             {
-                mewRendInfos[1].defaultMaterial = Brunette;
-                skinDefInfo.RendererInfos = mewRendInfos;
+                newRendInfos[1].defaultMaterial = Brunette;
+                skinDefInfo.RendererInfos = newRendInfos;
             }
             if (HairColor.Value == "Redhead")
             {
-                mewRendInfos[1].defaultMaterial = Redhead;
-                skinDefInfo.RendererInfos = mewRendInfos;
+                newRendInfos[1].defaultMaterial = Redhead;
+                skinDefInfo.RendererInfos = newRendInfos;
             }
             if (HairColor.Value == "Fuscia")
             {
-                mewRendInfos[1].defaultMaterial = Fuscia;
-                skinDefInfo.RendererInfos = mewRendInfos;
+                newRendInfos[1].defaultMaterial = Fuscia;
+                skinDefInfo.RendererInfos = newRendInfos;
             }
 
             // Grows the body's skin array by one and appends the new skin last, so existing skin
